@@ -114,11 +114,10 @@ namespace com.brivilor.Docx4jHelper
                 return;
             }
 
-            // On a parse failure TryParse sets port to 0, so the message shows 0 rather than the
-            // text that was typed. The form is not disposed on this path.
             if (!int.TryParse(frm.textBoxPort.Text, out port))
             {
-                MessageBox.Show(port + " is not an integer");
+                MessageBox.Show(frm.textBoxPort.Text + " is not an integer");
+                frm.Dispose();
                 return;
             }
 			Util.IE = frm.checkBoxIE.Checked;
@@ -244,12 +243,12 @@ namespace com.brivilor.Docx4jHelper
                 {
                     P paragraph = (P)item;
                     // A paragraph opens a new note only when its first run's first child, once
-                    // unwrapped from its JAXB element, is a FootnoteRef. Types are matched by
+                    // unwrapped from its JAXB element, is a FootnoteRef or an EndnoteRef. Types are matched by
                     // simple class name, so any class called "P" or "R" matches.
                     if (paragraph.getContent().size() > 0
                         && paragraph.getContent().get(0).GetType().Name.Equals("R")
                         && ((R)paragraph.getContent().get(0)).getContent().size() > 0
-                        && XmlUtils.unwrap(((R)paragraph.getContent().get(0)).getContent().get(0)).GetType().Name.Equals("FootnoteRef"))
+                        && XmlUtils.unwrap(((R)paragraph.getContent().get(0)).getContent().get(0)).GetType().Name.EndsWith("noteRef"))
                     {
                         note = new CTFtnEdn();
                         notes.add(note);
