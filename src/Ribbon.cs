@@ -243,8 +243,8 @@ namespace com.brivilor.Docx4jHelper
                 {
                     P paragraph = (P)item;
                     // A paragraph opens a new note only when its first run's first child, once
-                    // unwrapped from its JAXB element, is a FootnoteRef or an EndnoteRef. Types are matched by
-                    // simple class name, so any class called "P" or "R" matches.
+                    // unwrapped from its JAXB element, is a FootnoteRef or an EndnoteRef. Types are
+                    // matched by simple class name, so any class called "P" or "R" matches.
                     if (paragraph.getContent().size() > 0
                         && paragraph.getContent().get(0).GetType().Name.Equals("R")
                         && ((R)paragraph.getContent().get(0)).getContent().size() > 0
