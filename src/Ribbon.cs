@@ -114,13 +114,15 @@ namespace com.brivilor.Docx4jHelper
                 return;
             }
 
-            if (!int.TryParse(frm.textBoxPort.Text, out port))
+            if (!int.TryParse(frm.textBoxPort.Text, out int typedPort))
             {
                 MessageBox.Show(frm.textBoxPort.Text + " is not an integer");
                 frm.Dispose();
                 return;
             }
+            port = typedPort;
 			Util.IE = frm.checkBoxIE.Checked;
+            frm.Dispose();
 
             MyLogger.Debug("Server listening on port");
 
@@ -319,6 +321,7 @@ namespace com.brivilor.Docx4jHelper
                 {
                     MessageBox.Show(generateExceptionMessage(e));
                 }
+                loadingForm.Close();
                 return;
             }
             loadingForm.Close();
@@ -504,6 +507,7 @@ namespace com.brivilor.Docx4jHelper
                 {
                     MessageBox.Show(generateExceptionMessage(e));
                 }
+                loadingForm.Close();
                 return;
             }
             // Assumes the package has a styles part. Without one, the cast and getJaxbElement
@@ -545,7 +549,7 @@ namespace com.brivilor.Docx4jHelper
                     }
                     else if (fmt == 14)
                     {
-                        ex = ".xml";
+                        ex = ".docx";
 
                     }
 
@@ -591,9 +595,18 @@ namespace com.brivilor.Docx4jHelper
             Loading loadingForm = new Loading();
             loadingForm.Show();
 
-            // Unlike the other buttons, this has no COMException handling, and the loading form
-            // stays open if the call throws.
-            WordprocessingMLPackage wordMLPackage = getPkgFromSelection();
+            // Unlike the other buttons, this has no COMException handling: if the call throws, the
+            // loading form is closed and the exception passed on.
+            WordprocessingMLPackage wordMLPackage = null;
+            try
+            {
+                wordMLPackage = getPkgFromSelection();
+            }
+            catch
+            {
+                loadingForm.Close();
+                throw;
+            }
 
             AbstractSession session = SimpleSession.getSession();
             // The package is stored in the shared session so that the parts browser served on
@@ -627,6 +640,7 @@ namespace com.brivilor.Docx4jHelper
                 {
                     MessageBox.Show(Ribbon.generateExceptionMessage(e));
                 }
+                loadingForm.Close();
                 return;
             }
 
@@ -695,6 +709,7 @@ namespace com.brivilor.Docx4jHelper
                 else {
                     MessageBox.Show(Ribbon.generateExceptionMessage(e));
                 }
+                loadingForm.Close();
                 return;
             }
             loadingForm.Close();
@@ -716,7 +731,7 @@ namespace com.brivilor.Docx4jHelper
             }
             else if (fmt == 14)
             {
-                ex = ".xml";
+                ex = ".docx";
 
             }
 
