@@ -51,7 +51,6 @@ namespace WordHost
                 b.Click += delegate
                 {
                     Call((string)button.Attribute("onAction"), button);
-                    ((IRibbonUI)this).Invalidate();
                     ShowBlocks();
                 };
                 buttons.Controls.Add(b);
