@@ -190,7 +190,7 @@ namespace com.brivilor.Docx4jHelper
                 string wordDocumentPath;
 
                 string filename = Path.GetRandomFileName() + ".docx";
-                wordDocumentPath = Path.Combine(Path.GetTempPath(), filename).ToString();
+                wordDocumentPath = Path.Combine(Path.GetTempPath(), filename);
 
 
                 FileUtils.writeByteArrayToFile(new java.io.File(wordDocumentPath), wordopenxmlBytes);
@@ -205,7 +205,7 @@ namespace com.brivilor.Docx4jHelper
         private string getFlatOpcXml(WordprocessingMLPackage wordMLPackage)
         {
             MyLogger.Debug("Using method 2 (more work to do for DocumentPart etc, but this should be faster)");
-            FlatOpcXmlCreator worker = new FlatOpcXmlCreator((OpcPackage)wordMLPackage);
+            FlatOpcXmlCreator worker = new FlatOpcXmlCreator(wordMLPackage);
 
             java.io.ByteArrayOutputStream os = new java.io.ByteArrayOutputStream();
             worker.marshal(os);
@@ -512,7 +512,7 @@ namespace com.brivilor.Docx4jHelper
             }
             // Assumes the package has a styles part. Without one, the cast and getJaxbElement
             // would fail outside any try block.
-            Styles styles = (Styles)((JaxbXmlPart)wordMLPackage.getMainDocumentPart().getStyleDefinitionsPart()).getJaxbElement();
+            Styles styles = (Styles)wordMLPackage.getMainDocumentPart().getStyleDefinitionsPart().getJaxbElement();
             String wordstr = XmlUtils.marshaltoString(styles.getDocDefaults());
 
             byte[] wordopenxmlBytes = System.Text.Encoding.UTF8.GetBytes(wordstr);
@@ -563,10 +563,9 @@ namespace com.brivilor.Docx4jHelper
                         MessageBox.Show("SaveFormat unknown:" + Globals.ThisAddIn.Application.ActiveDocument.SaveFormat);
                         return;
                     }
-                    string docname = Globals.ThisAddIn.Application.ActiveDocument.Name;
 
                     string filename = Path.GetRandomFileName() + ex;
-                    string pmwDocumentPath = Path.Combine(Path.GetTempPath(), filename).ToString();
+                    string pmwDocumentPath = Path.Combine(Path.GetTempPath(), filename);
 
                     // The whole package is saved, so the output holds only the selection, or the
                     // story, that getPkgFromSelection captured.
@@ -675,7 +674,7 @@ namespace com.brivilor.Docx4jHelper
             byte[] contents = os.toByteArray();
 
             string filename = Path.GetRandomFileName() + ".pdf";
-            string wordDocumentPath = Path.Combine(Path.GetTempPath(), filename).ToString();
+            string wordDocumentPath = Path.Combine(Path.GetTempPath(), filename);
 
             File.WriteAllBytes(wordDocumentPath, contents);
             MessageBox.Show("PDF saved at " + wordDocumentPath);
@@ -745,10 +744,9 @@ namespace com.brivilor.Docx4jHelper
                 MessageBox.Show("SaveFormat unknown:" + Globals.ThisAddIn.Application.ActiveDocument.SaveFormat);
                 return;
             }
-            string docname = Globals.ThisAddIn.Application.ActiveDocument.Name;
 
             string filename = Path.GetRandomFileName() + ex;
-            string pmwDocumentPath = Path.Combine(Path.GetTempPath(), filename).ToString();
+            string pmwDocumentPath = Path.Combine(Path.GetTempPath(), filename);
 
             // The anonymized package is saved and opened whether or not the result is OK. The
             // report below includes the path.
