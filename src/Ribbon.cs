@@ -515,13 +515,13 @@ namespace com.brivilor.Docx4jHelper
             Styles styles = (Styles)wordMLPackage.getMainDocumentPart().getStyleDefinitionsPart().getJaxbElement();
             String wordstr = XmlUtils.marshaltoString(styles.getDocDefaults());
 
-            byte[] wordopenxmlBytes = System.Text.Encoding.UTF8.GetBytes(wordstr);
+            byte[] docDefaultsBytes = System.Text.Encoding.UTF8.GetBytes(wordstr);
 
             loadingForm.Close();
             
             try
             {
-                using (FormXmlEditor xmlEditBox = new FormXmlEditor(wordopenxmlBytes, styles.getDocDefaults(),
+                using (FormXmlEditor xmlEditBox = new FormXmlEditor(docDefaultsBytes, styles.getDocDefaults(),
                         wordMLPackage.getMainDocumentPart().getStyleDefinitionsPart(), true))
                 {
 
@@ -565,15 +565,15 @@ namespace com.brivilor.Docx4jHelper
                     }
 
                     string filename = Path.GetRandomFileName() + ex;
-                    string pmwDocumentPath = Path.Combine(Path.GetTempPath(), filename);
+                    string savedDocumentPath = Path.Combine(Path.GetTempPath(), filename);
 
                     // The whole package is saved, so the output holds only the selection, or the
                     // story, that getPkgFromSelection captured.
-                    Docx4J.save(wordMLPackage, new java.io.File(pmwDocumentPath));
+                    Docx4J.save(wordMLPackage, new java.io.File(savedDocumentPath));
 
-                    MessageBox.Show("File saved at " + pmwDocumentPath);
+                    MessageBox.Show("File saved at " + savedDocumentPath);
 
-                    System.Diagnostics.Process.Start(pmwDocumentPath);
+                    System.Diagnostics.Process.Start(savedDocumentPath);
                 }
                 }
             } catch (COMException e)
@@ -674,12 +674,12 @@ namespace com.brivilor.Docx4jHelper
             byte[] contents = os.toByteArray();
 
             string filename = Path.GetRandomFileName() + ".pdf";
-            string wordDocumentPath = Path.Combine(Path.GetTempPath(), filename);
+            string pdfDocumentPath = Path.Combine(Path.GetTempPath(), filename);
 
-            File.WriteAllBytes(wordDocumentPath, contents);
-            MessageBox.Show("PDF saved at " + wordDocumentPath);
+            File.WriteAllBytes(pdfDocumentPath, contents);
+            MessageBox.Show("PDF saved at " + pdfDocumentPath);
 
-            System.Diagnostics.Process.Start(wordDocumentPath);
+            System.Diagnostics.Process.Start(pdfDocumentPath);
 
         }
 
@@ -746,11 +746,11 @@ namespace com.brivilor.Docx4jHelper
             }
 
             string filename = Path.GetRandomFileName() + ex;
-            string pmwDocumentPath = Path.Combine(Path.GetTempPath(), filename);
+            string savedDocumentPath = Path.Combine(Path.GetTempPath(), filename);
 
             // The anonymized package is saved and opened whether or not the result is OK. The
             // report below includes the path.
-            Docx4J.save(wordMLPackage, new java.io.File(pmwDocumentPath));
+            Docx4J.save(wordMLPackage, new java.io.File(savedDocumentPath));
             
             if (result.isOK())
             {
@@ -764,7 +764,7 @@ namespace com.brivilor.Docx4jHelper
 
                 StringBuilder sb = new StringBuilder("Some parts were in neither safe list, nor unsafe list!  Details:"
                     + Environment.NewLine
-                    + "File saved to " + pmwDocumentPath);
+                    + "File saved to " + savedDocumentPath);
                 // The unsafe-object report is added even when there are no unsafe parts.
                 if (result.getUnsafeParts().size() > 0)
                 {
@@ -786,7 +786,7 @@ namespace com.brivilor.Docx4jHelper
 
             }
 
-            System.Diagnostics.Process.Start(pmwDocumentPath);
+            System.Diagnostics.Process.Start(savedDocumentPath);
         }
 
         private static string GetResourceTextFile(string filename)
