@@ -17,9 +17,9 @@ using NUnit.Framework;
 
 namespace Tests
 {
-    // Each job run as Word runs it, with this class as the IRibbonUI and the IRibbonControl.
+    // Each button run as Word runs it, with this class as the IRibbonUI and the IRibbonControl.
     [TestFixture, Apartment(System.Threading.ApartmentState.STA)]
-    public class JobTests : IRibbonUI, IRibbonControl
+    public class RibbonTests : IRibbonUI, IRibbonControl
     {
         private Microsoft.Office.Interop.Word.Application word;
         private Ribbon ribbon;
